@@ -1,0 +1,22 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Networking;
+
+public class GameWindow : MonoBehaviour {
+
+    /// <summary>
+    /// Unity creates components itself, so keep engine calls out of constructors.
+    /// </summary>
+    public GameWindow() {}
+
+	private void Start() {
+        
+	}
+
+	private void Update() {
+        
+    }
+
+    public void unpack(System.Object obj) {
+    }
+}
