@@ -5,7 +5,6 @@
 using library.data;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>

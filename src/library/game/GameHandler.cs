@@ -2,6 +2,7 @@ using UnityEngine;
 using library.sys;
 using library.data;
 using library.util;
+using library.util.PDTime;
 using library.render;
 
 namespace library.game {

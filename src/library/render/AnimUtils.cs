@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using library.json;
 using library;
 using library.io;
 using library.util;

@@ -3,7 +3,6 @@ namespace library.social
 	using Facebook.Unity;
 	using UnityEngine;
 	using System.Collections;
-	using Facebook.MiniJSON;
 	using System.Collections.Generic;
 	using System;
 

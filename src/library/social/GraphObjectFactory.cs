@@ -79,29 +79,29 @@ namespace library.social
 			return (Dictionary<string,object>)data[key];
 		}
 		
-		private Dictionary<string,object> getObjectField(Dictionary<string,object> rawData, string field, string group) {
+		private object getObjectField(Dictionary<string,object> rawData, string field, string group) {
 			string lang = "en";
-			Dictionary<string, object> col = new Dictionary<string, object>();
+			object col = null;
 			string key;
 			
 			if (group != null) {
 				key = field + '_' + lang + '_' + group;
-				col = (Dictionary<string,object>)rawData[key];
+				rawData.TryGetValue(key, out col);
 				if (col == null) {
 					key = field + '_' + group;
 				}
 				
-				col = (Dictionary<string,object>)rawData[key];
+				rawData.TryGetValue(key, out col);
 			}
 			
 			if (col == null) {
 				key = field + '_' + lang;
-				col = (Dictionary<string,object>)rawData[key];
+				rawData.TryGetValue(key, out col);
 				if (col == null) {
 					key = field;
 				}
 				
-				col = (Dictionary<string,object>)rawData[key];
+				rawData.TryGetValue(key, out col);
 			}
 			
 			return col;
