@@ -70,6 +70,17 @@ namespace Tests {
 			Assert.NotNull(assets.getParticle("door"));
 			Assert.Equal("skeleton", ((TextAsset)assets.getSpineData("heroSkeletonData")).text);
 			Assert.Null(assets.getSpineData("hero.atlas"));
+			Assets fromArrays = new Assets();
+			fromArrays.loadLocalSpriteSheet(Resources.LoadAll<Sprite>("art"));
+			fromArrays.loadLocalAudioClip(Resources.LoadAll<AudioClip>("sound"));
+			fromArrays.loadLocalPrefabs(Resources.LoadAll<GameObject>("prefabs"));
+			fromArrays.loadLocalSpineAssets(Resources.LoadAll("spine"));
+			fromArrays.loadLocalParticles(Resources.LoadAll("prefabs"));
+			Assert.Equal("coin", fromArrays.getSpriteSheet(null, "coin").Single().name);
+			Assert.NotNull(fromArrays.getAudioClip("click"));
+			Assert.NotNull(fromArrays.getPrefab("door"));
+			Assert.NotNull(fromArrays.getSpineData("heroSkeletonData"));
+			Assert.NotNull(fromArrays.getParticle("door"));
 
 			AssetBundle bundle = AssetBundle.LoadFromFile(Path.Combine(AppContext.BaseDirectory, "Bundles", "ui"));
 			assets.registerBundle(bundle);
@@ -77,10 +88,12 @@ namespace Tests {
 			assets.loadBundleAudioClip(bundle);
 			assets.loadBundlePrefabs(bundle);
 			assets.loadBundleSpineAssets(bundle);
+			assets.loadBundleParticles(bundle);
 			Assert.Equal(40, assets.getSpriteSheet("ui", "button")[0].texture.width);
 			Assert.NotNull(assets.getAudioClip("tap"));
 			Assert.NotNull(assets.getPrefab("panel"));
 			Assert.NotNull(assets.getSpineData("bossSkeletonData"));
+			Assert.NotNull(assets.getParticle("panel"));
 			Assert.Equal("hello", assets.getString("greeting", "ui"));
 			Assert.Equal(20, assets.getTexture2D("button", "ui").height);
 			Assert.Equal("hero", assets.getTexture2D("art/hero").name);
@@ -152,6 +165,7 @@ namespace Tests {
 
 			output = Capture(notifications.clearAllNotifications);
 			Assert.Contains("UnityNotificationManager.CancelNotification(7)", output);
+			Assert.Contains("UnityNotificationManager.CancelNotification(8)", output);
 			Assert.Contains("UnityNotificationManager.CancelNotification(9)", output);
 
 			using (FileStream file = File.Create(saved)) {
