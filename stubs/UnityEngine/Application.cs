@@ -43,8 +43,10 @@ namespace UnityEngine {
 	}
 
 	public static class SystemInfo {
+		private static readonly string machineId = File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName;
+
 		public static string deviceUniqueIdentifier {
-			get { return File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName; }
+			get { return machineId; }
 		}
 	}
 
