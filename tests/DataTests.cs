@@ -51,28 +51,33 @@ namespace Tests {
 			Assert.Equal(string.Empty, SystemParameters.getBuildInfo("version"));
 		}
 
-		private static Dictionary<string, object> test(int segment, params object[] more) {
-			Dictionary<string, object> definition = Map(more);
-			definition["description"] = "a test";
-			definition["control"] = 0L;
-			definition["segment"] = (long)segment;
-			definition["data"] = Map("name", new List<object> { "red", "blue" }, "size", new List<object> { 1L, 2L }, "big", new List<object> { false, true });
-			return definition;
+		private static string test(string name, string more) {
+			return "\"" + name + "\": {\"description\": \"a test\", \"control\": 0, \"segment\": 1, " + more +
+				"\"data\": {\"name\": [\"red\", \"blue\"], \"size\": [1, 2], \"big\": [false, true], \"prices\": [[1, 2], [3, 4]]}}";
+		}
+
+		private static bool active(string testName) {
+			object test = ((System.Collections.IDictionary)typeof(TestHandler).GetField("tests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[testName];
+			return (bool)test.GetType().GetField("active").GetValue(test);
 		}
 
 		[Fact]
 		public void TestHandlerServesTheSegmentsValue() {
 			int created = 1600000000;
-			TestHandler.init(created, Map(
-				"colour", test(1, "after", "2030-01-01", "groups", new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 }, "platform", "mobile"),
-				"inactive", test(1, "before", "2000-01-01 10:30", "groups", new int[0]),
-				"excluded", test(1, "exclude", "2030-01-01"),
-				"auto", test(1, "after", "2000-01-01", "exclude", "auto"),
-				"web", test(1, "platform", "web")));
+			TestHandler.init(created, new JsonSerialiser().deserialise("{" + string.Join(", ",
+				test("nogroup", "\"groups\": [], "),
+				test("colour", "\"after\": \"2030-01-01\", \"groups\": [0, 1, 2, 3, 4, 5, 6, 7, 8, 9], \"platform\": \"mobile\", "),
+				test("inactive", "\"before\": \"2000-01-01 10:30\", "),
+				test("excluded", "\"exclude\": \"2030-01-01\", "),
+				test("auto", "\"after\": \"2000-01-01\", \"exclude\": \"auto\", "),
+				test("web", "\"platform\": \"web\", ")) + "}"));
 
+			Assert.False(active("nogroup"));
+			Assert.True(active("colour"));
 			Assert.Equal("blue", TestHandler.getString("colour", "name"));
 			Assert.Equal(2, TestHandler.getInt("colour", "size"));
 			Assert.True(TestHandler.getBoolean("colour", "big"));
+			Assert.Equal(new object[] { 3L, 4L }, TestHandler.getArray("colour", "prices"));
 			Assert.Equal("blue", TestHandler.getObject("inactive", "name"));
 			Assert.Equal("red", TestHandler.getString("excluded", "name"));
 			Assert.Equal("blue", TestHandler.getString("auto", "name"));

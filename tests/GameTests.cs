@@ -31,7 +31,8 @@ namespace Tests {
 			GameHandler.setLoadTime(1500);
 			long seconds = PDTime.getTime(PDTime.TIME_SECONDS);
 			Assert.InRange(GameHandler.getWallTime(false), 1 + seconds, 2 + seconds);
-			Assert.InRange(GameHandler.getWallTime(), 1000 + seconds, 1001 + seconds);
+			long millis = PDTime.getTime(PDTime.TIME_MILLIS);
+			Assert.InRange(GameHandler.getWallTime(), 1000 + millis, 2000 + millis);
 			GameHandler.setLoadTime(20, false);
 			Assert.InRange(GameHandler.getWallTime(false), 20 + seconds, 21 + seconds);
 			long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -35,7 +35,9 @@ namespace Tests {
 				"invite", request("invite", "title", "Join", "description", "Play", "game_object_id", 0L, "quantity", 0L),
 				"reply", request("response", "title", "Thanks", "description", "Back", "game_object_id", 1L, "quantity", 1L),
 				"wave", request("wave", "title", "Hi", "description", "Hello", "game_object_id", 1L, "quantity", 1L),
-				"partial", request("gift", "title", "Coins", "game_object_id", 1L, "quantity", 1L)));
+				"partial", request("gift", "title", "Coins", "game_object_id", 1L, "quantity", 1L),
+				"untyped", Map("title", "Coins", "description", "Some", "subtype", "gift", "game_object_id", 1L, "quantity", 1L),
+				"unsegmented", Map("type", "request", "title", "Coins", "description", "Some", "subtype", "gift", "game_object_id", 2L, "quantity", 1L)));
 			return graph;
 		}
 
@@ -106,7 +108,7 @@ namespace Tests {
 			Assert.Contains("FB.ShareLink http://apps.facebook.com/evilisland/ Victory: FEEDPOST: I won", output);
 			Assert.Contains("FB.API POST /v2.3/me/scores {\"score\":\"10\"}", output);
 			Assert.Contains("FB.Mobile.AppInvite https://apps.example/game", output);
-			Assert.Contains("ExternalCall: FB.ui({method: 'pay',action: 'purchaseitem',product: Config.hostUrl + 'opengraph?pid=sword&lang=" + TextUtils.getLocale() + "&ver=1',quantity: 1,request_id: 'req\\'1'}", output);
+			Assert.Contains("ExternalCall: FB.ui({method: 'pay',action: 'purchaseitem',product: Config.hostUrl + 'opengraph?pid=sword&lang=" + TextUtils.getLocale() + "&ver=1',quantity: 1,request_id: 'req\\'1'}, function(response) { parseFacebookPurchase(JSON.stringify(response)); })", output);
 
 			facebook.LogOut();
 			Assert.DoesNotContain("FB.API", Capture(() => facebook.facebookAPICall("/me/feed")));
@@ -128,8 +130,10 @@ namespace Tests {
 			Assert.Equal(5, ann.getTrackingValue("level"));
 			Assert.Equal(Friend.TYPE_FRIEND, ann.getType());
 			Assert.Equal("Bob", friends.getFriendByFBId("102").shortName());
-			Assert.Equal("Cy", friends.getInvitableFriends().Single().fullName());
-			Assert.Null(friends.getFriendByFBId("103"));
+			Friend cy = friends.getInvitableFriends().Single();
+			Assert.Equal("Cy", cy.fullName());
+			Assert.Equal(Friend.TYPE_NONPLAYER, cy.getType());
+			Assert.Same(cy, friends.getFriendByFBId("103"));
 			Assert.Null(friends.getFriendByFBId(null));
 		}
 
@@ -143,6 +147,14 @@ namespace Tests {
 			Assert.Equal(new[] { "Ann Top", "2", "301", "EUR" }, new[] { ann.fullName(), ann.zenrilioId(), ann.facebookId(), ann.getCurrency() });
 			Assert.Equal(0.25f, ann.getUSDExchangeRate());
 			Assert.Equal(0.025f, ann.getCreditsExchangeRate());
+			foreach (object[] rate in new[] { new object[] { Map("currency", "EUR", "currency_exchange", 40L), "EUR", 0.25f },
+					new object[] { Map("currency", "EUR"), "EUR", 1f }, new object[] { Map(), "USD", 1f } }) {
+				Friend payer = new Friend();
+				payer.load(Map("userData", rate[0]));
+				Assert.Equal(rate[1], payer.getCurrency());
+				Assert.Equal(rate[2], payer.getUSDExchangeRate());
+				Assert.Equal((float)rate[2] * 0.1f, payer.getCreditsExchangeRate());
+			}
 			ann.changeTrackingValue("level", 2);
 			Assert.Equal(2, ann.getTrackingValue("level"));
 			Assert.Equal(0, ann.getTrackingValue("none"));
@@ -150,7 +162,7 @@ namespace Tests {
 
 			Friend stranger = new Friend();
 			stranger.load(Map("name", "Top", "url", "file://" + Resource("art/hero.png"), "userData", Map("name", "User Name", "gender", "f")), false, false);
-			Assert.Equal(new[] { "User Name", "f", string.Empty, "file://" + Resource("art/hero.png") }, new[] { stranger.fullName(), stranger.getGender(), stranger.getCurrency(), stranger.graphicUrl() });
+			Assert.Equal(new[] { "User Name", "f", "USD", "file://" + Resource("art/hero.png") }, new[] { stranger.fullName(), stranger.getGender(), stranger.getCurrency(), stranger.graphicUrl() });
 			Assert.Equal(Friend.TYPE_NONPLAYER, stranger.getType());
 			Assert.Equal("USD", new Friend().getCurrency());
 			Assert.Equal(1f, new Friend().getUSDExchangeRate());
@@ -162,18 +174,23 @@ namespace Tests {
 			me.changeTrackingValue("level", 6);
 			Assert.Equal(6, TrackingStore.getCounter("level"));
 
+			GameHandler.setLoadTime(1700000000, false);
 			Assert.True(ann.canGift());
 			Assert.False(ann.hasGifted());
 			ann.markGifted();
 			Assert.True(ann.hasGifted());
-			Assert.False(ann.canGift());
 			Assert.True(ann.canGift(0));
 			Assert.False(ann.canInvite());
 			Assert.True(stranger.canInvite());
 			stranger.markInvited();
 			Assert.True(stranger.hasInvited());
+			Assert.Equal((int)GameHandler.getWallTime(false), TrackingStore.getCounter("last_invite"));
+			GameHandler.setLoadTime(1700000100, false);
+			Assert.False(ann.canGift());
 			Assert.False(stranger.canInvite());
-			Assert.Equal((int)GameHandler.getWallTime(), TrackingStore.getCounter("last_invite"));
+			GameHandler.setLoadTime(1700086400, false);
+			Assert.True(ann.canGift());
+			Assert.True(stranger.canInvite());
 
 			GameObject holder = new GameObject();
 			Assert.Null(stranger.getProfilePicture(holder.transform));
@@ -199,6 +216,9 @@ namespace Tests {
 			Assert.Equal(RequestItem.TYPE_RESPONSE, graph.getRequest("reply").getType());
 			Assert.Null(graph.getRequest("wave"));
 			Assert.Null(graph.getRequest("partial"));
+			Assert.Contains("object missing is null", Capture(() => Assert.Null(graph.getRequest("missing"))));
+			Assert.Contains("untyped type field is null", Capture(() => Assert.Null(graph.getRequest("untyped"))));
+			Assert.Equal(2, graph.getRequest("unsegmented").getObjectId());
 
 			loggedIn();
 			string output = Capture(() => {
@@ -233,18 +253,18 @@ namespace Tests {
 			Assert.True(requests.requestSent());
 			Assert.True(ann.hasGifted() && bob.hasGifted());
 			Assert.False(requests.sendRequestItem("wave", friends));
+			Assert.False(requests.sendRequestItem("missing", friends));
 			requests.sendUserRequest(requests.createRequest("Help", RequestItem.TYPE_REQUEST, 3, 1), new List<Friend> { ann });
 			Frames(1);
 			Assert.True(ann.hasRequested());
 			Assert.False(bob.hasRequested());
 
-			Friend stranger = new Friend();
-			stranger.load(Map("name", "Cy", "id", "203"), false, false);
-			friends.Add(stranger);
-			requests.sendUserInvite("Join", "Play with me", new List<Friend> { stranger });
+			FriendManager.getInstance().loadInvitableFriends(Map("c", Map("name", "Cy", "id", "203")));
+			Friend cy = FriendManager.getInstance().getInvitableFriends().Single();
+			Assert.True(cy.canInvite());
+			requests.sendUserInvite("Join", "Play with me", FriendManager.getInstance().getInvitableFriends());
 			Frames(1);
-			friends.Remove(stranger);
-			Assert.True(stranger.hasInvited());
+			Assert.True(cy.hasInvited());
 			Friend unknown = new Friend();
 			unknown.load(Map("name", "Dee", "id", "204"));
 			requests.sendUserRequest(requests.createRequest("Help", RequestItem.TYPE_REQUEST, 3, 1), new List<Friend> { unknown });
@@ -261,7 +281,7 @@ namespace Tests {
 			Assert.Equal(new object[] { 12, 3, "gift_coins", "Have some coins" }, new object[] { coins.getObjectId(), coins.getObjectQuantity(), coins.getOpenGraphKey(), coins.getMessage() });
 			Assert.Contains(received, item => item.getId().EndsWith("_203") && item.getMessage() == "Play with me");
 			Assert.Contains(received, item => item.getId().EndsWith("_202") && item.getMessage() == "Basic Basic");
-			requests.deleteRequests(new List<RequestItem>(received));
+			requests.deleteRequests(received);
 			Assert.Empty(requests.getRecievedRequests());
 			Frames(1);
 			requests.requestRequests();

@@ -152,14 +152,14 @@ namespace Tests {
 			PlayerPrefs.SetInt("notifications-active", 1);
 			notifications.init();
 			string output = Capture(() => {
-				notifications.createNotification("Lives", "Full again", "lives", 90, 7);
+				notifications.createNotification("Lives", "Full again", "lives", 2592000, 7);
 				notifications.createNotification("Gift", "Open it", "gift", new UnityTime { Hours = 1, TotalMillis = 3600000 }, 8);
-				notifications.createNotification(new UniversalNotification("Bonus", 30, "bonus", "Claim it", 9));
+				notifications.createNotification(new UniversalNotification("Bonus", 2592000, "bonus", "Claim it", 9));
 			});
 			string call = "Java: com.playdemand.unitynotification.UnityNotificationManager.SetNotification(";
-			Assert.Contains(call + "7, 90000, Lives, Full again, Full again, 1, 0, 1, , notify_icon_small, 0, 2, com.unity3d.player.UnityPlayerNativeActivity)", output);
+			Assert.Contains(call + "7, 2592000000, Lives, Full again, Full again, 1, 0, 1, , notify_icon_small, 0, 2, com.unity3d.player.UnityPlayerNativeActivity)", output);
 			Assert.Contains(call + "8, 3600000, Gift, Open it, Open it, 1, 0, 1, ", output);
-			Assert.Contains(call + "9, 30000, Bonus, Claim it, Claim it, 1, 0, 1, ", output);
+			Assert.Contains(call + "9, 2592000000, Bonus, Claim it, Claim it, 1, 0, 1, ", output);
 			Assert.Equal(new[] { 7, 8, 9 }, notifications.loadNotificationsFromDisk().Select(n => n.ID));
 			Assert.Equal("bonus", notifications.loadNotificationsFromDisk()[2].DATASTRING);
 

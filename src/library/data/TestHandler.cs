@@ -83,11 +83,11 @@ namespace library.data {
 					// in the same group.
 					int playerGroup = getPlayerGroup();
 
-					System.Array groups = (System.Array) obj ["groups"];
+					System.Collections.IList groups = (System.Collections.IList) obj ["groups"];
 
 					bool inGroup = false;
-					for (int i = 0; i < groups.Length; i++) {
-						if ((int)groups.GetValue(i) == playerGroup) {
+					for (int i = 0; i < groups.Count; i++) {
+						if (System.Convert.ToInt32(groups[i]) == playerGroup) {
 							inGroup = true;
 							break;
 						}
@@ -298,6 +298,9 @@ namespace library.data {
 			if (hasField(testName, field)) {
 				object tmp = getObject(testName, field);
 					
+				if (tmp is List<System.Object>) {
+					return ((List<System.Object>)tmp).ToArray();
+				}
 				return (Array)tmp;
 			}
 			

@@ -212,7 +212,7 @@ namespace library.game {
 		/// </summary>
 		public static uint getWallTime(bool asMillis = true) {
 			if (asMillis) {
-				return (uint)((loadTime*1000) + PDTime.getTime(PDTime.TIME_SECONDS));
+				return (uint)((loadTime*1000) + PDTime.getTime(PDTime.TIME_MILLIS));
 			}
 
 			return (uint)(loadTime + PDTime.getTime(PDTime.TIME_SECONDS));

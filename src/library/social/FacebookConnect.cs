@@ -508,7 +508,7 @@ namespace library.social
                 "FB.ui({method: 'pay',action: 'purchaseitem',product: " 
 					+ productUrl 
 					+ ",quantity: " + quantity + ",request_id: '" + escapeJsString (orderInfo) 
-					+ "'}, function(response) { \"parseFacebookPurchase\",JSON.stringify(response)); })";
+					+ "'}, function(response) { parseFacebookPurchase(JSON.stringify(response)); })";
            
 			Application.ExternalCall (js);
 		}

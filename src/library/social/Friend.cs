@@ -284,8 +284,7 @@ namespace library.social
 
 		public string getDataValue (string key)
 		{
-			// null means no user data at all; an empty string means the key is missing, so
-			// getCurrency returns "" for a missing key.
+			// null means no user data at all; an empty string means the key is missing.
 			if (userData == null) {
 				return null;
 			}
@@ -297,7 +296,7 @@ namespace library.social
 
 		public string getCurrency ()
 		{
-			if (getDataValue ("currency") == null) {
+			if (string.IsNullOrEmpty (getDataValue ("currency"))) {
 				return "USD";
 			}
 			return getDataValue ("currency");
@@ -312,8 +311,8 @@ namespace library.social
 			float rate;
 			// usd_exchange is units per dollar, e.g. 4 gives 0.25; currency_exchange is per ten,
 			// e.g. 40 gives 0.25.
-			if (getDataValue ("usd_exchange") == null) {
-				if (getDataValue ("currency_exchange") == null) {
+			if (string.IsNullOrEmpty (getDataValue ("usd_exchange"))) {
+				if (string.IsNullOrEmpty (getDataValue ("currency_exchange"))) {
 					return 1;
 				}
 				xRate = getDataValue ("currency_exchange");
@@ -353,7 +352,7 @@ namespace library.social
 				return false;
 			}
 	
-			long lastInvite = GameHandler.getWallTime () - this.timeInvited ();
+			long lastInvite = GameHandler.getWallTime (false) - this.timeInvited ();
 	
 			if (lastInvite < cooldown) {
 				return false;
@@ -382,10 +381,9 @@ namespace library.social
 
 		public void markInvited ()
 		{
-			// Stored per friend and as a shared "last_invite" counter; the two wall-time calls
-			// differ in their argument.
-			timeInvitedVal = (int)GameHandler.getWallTime (true);
-			TrackingStore.setCounter ("last_invite", (int)GameHandler.getWallTime ());
+			// Stored per friend and as a shared "last_invite" counter, both in wall-time seconds.
+			timeInvitedVal = (int)GameHandler.getWallTime (false);
+			TrackingStore.setCounter ("last_invite", (int)GameHandler.getWallTime (false));
 		}
 
 		public bool hasInvited ()
@@ -438,7 +436,7 @@ namespace library.social
 			// Key is per action and per Facebook id, e.g. "friend_action_gift_123". A missing
 			// counter reads as zero, so an action never done passes any cooldown up to the current
 			// time.
-			TrackingStore.setCounter ("friend_action_" + action + '_' + facebookId (), (int)GameHandler.getWallTime ());
+			TrackingStore.setCounter ("friend_action_" + action + '_' + facebookId (), (int)GameHandler.getWallTime (false));
 		}
 	
 		public int getActionTime (string action)
@@ -448,7 +446,7 @@ namespace library.social
 	
 		public bool canPerformAction (string action, int cooldown = 86400)
 		{
-			return GameHandler.getWallTime () - getActionTime (action) >= cooldown;
+			return GameHandler.getWallTime (false) - getActionTime (action) >= cooldown;
 		}
 	
 		public bool hasPerformedAction (string action)

@@ -64,8 +64,8 @@ namespace library.social
 					Dictionary<string, object> friendData = (Dictionary<string, object>)friendObj [pair.Key];
 					Friend f = new Friend ();
 					
-					// Every entry is loaded as a non-self gamer.
-					f.load (friendData, false);
+					// Every entry is loaded as non-self: invitable friends as non-players, the rest as gamers.
+					f.load (friendData, false, friendList != invitableFriends);
 					friendList.Add (f);
 				}
 			}
@@ -94,7 +94,8 @@ namespace library.social
 					return f;
 				}
 			}
-			return null;
+			// Then the invitable friends, so invites reach them and their answers mark them.
+			return invitableFriends.Find (f => f.facebookId () == id);
 		}
 	}
 }

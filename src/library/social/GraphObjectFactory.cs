@@ -69,14 +69,14 @@ namespace library.social
 			if (data == null) {
 				data = Assets.getInstance().getJson("opengraph", null, true);
 				if (data != null) { 
-					return (Dictionary<string,object>)data[key];
+					return (Dictionary<string,object>)data.GetValueOrDefault(key);
 				} else {
 					Debug.LogWarning("opengraph data not loaded!");
 				}
 				
 				return null;
 			}
-			return (Dictionary<string,object>)data[key];
+			return (Dictionary<string,object>)data.GetValueOrDefault(key);
 		}
 		
 		private object getObjectField(Dictionary<string,object> rawData, string field, string group) {
@@ -146,7 +146,7 @@ namespace library.social
 			string objectFieldGroup = null;
 			
 			int segments = 1;
-			if (rawData["segments"] != null) {
+			if (rawData.GetValueOrDefault("segments") != null) {
 				segments = Int32.Parse(Convert.ToString(rawData["segments"]));
 			}
 			
@@ -193,7 +193,7 @@ namespace library.social
 			
 			Dictionary<string,object> objData = new Dictionary<string,object>();
 			
-			if (rawData["type"] == null) {
+			if (rawData.GetValueOrDefault("type") == null) {
 				Debug.LogWarning(key + " type field is null");
 				return null;
 			}

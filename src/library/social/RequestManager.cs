@@ -147,6 +147,8 @@ namespace library.social {
 				{
 					return;
 				}
+				// a copy, so deleting the very list held in giftList still reaches every item
+				items = new List<RequestItem>(items);
 				Dictionary<string, object> ints = new Dictionary<string, object>();
 				for (int i = 0; i < items.Count; i++) { 
 					RequestItem item = items[i];

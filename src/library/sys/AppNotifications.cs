@@ -89,8 +89,7 @@ namespace library.sys
 		}
 
 		/// <summary>
-		/// The delay is built from seconds alone, e.g. 90 seconds gives TotalMillis 90000. The int
-		/// multiply overflows past about 2147483 seconds.
+		/// The delay is built from seconds alone, e.g. 90 seconds gives TotalMillis 90000.
 		/// </summary>
 		public void createNotification (string title, string description, string dataString, int seconds, int id = -1)
 		{
@@ -100,7 +99,7 @@ namespace library.sys
 			timeRemaining.Hours = 0;
 			timeRemaining.Minutes = 0;
 			timeRemaining.Seconds = seconds;
-			timeRemaining.TotalMillis = seconds*1000;
+			timeRemaining.TotalMillis = seconds*1000L;
 			createNotification (title, description, dataString, timeRemaining, id);
 		}
 

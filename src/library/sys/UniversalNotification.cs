@@ -46,9 +46,8 @@ namespace library.sys
 			timeRemaining.Hours = 0;
 			timeRemaining.Minutes = 0;
 			timeRemaining.Seconds = seconds;
-			// Seconds only, e.g. 45 gives 45000 ms; the int multiply overflows past about 2147483
-			// seconds.
-			timeRemaining.TotalMillis = seconds*1000;
+			// Seconds only, e.g. 45 gives 45000 ms.
+			timeRemaining.TotalMillis = seconds*1000L;
 			_timeRemaining = timeRemaining;
 			_description = description;
 			_id = id;

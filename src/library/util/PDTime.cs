@@ -19,6 +19,7 @@ namespace library.util.PDTime {
 		/// <summary>
 		/// A unit is its length in milliseconds.
 		/// </summary>
+		public const int TIME_MILLIS = 1;
 		public const int TIME_SECONDS = 1000;
 
 		/// <summary>
