@@ -140,7 +140,6 @@ namespace Tests {
 		[Fact]
 		public void FriendRulesFollowLoadOrderTrackingAndCooldowns() {
 			TrackingStore.load(Map("level", 4));
-			GameHandler.setLoadTime(1000000, false);
 			Friend ann = new Friend();
 			ann.load(Map("message", Map("name", "Message", "url", "m", "uid", "1", "userData", Map("fb_id", "301", "currency", "EUR", "usd_exchange", "4")),
 				"name", "Ann Top", "uid", "2", "tracking", Map("level", 5)));

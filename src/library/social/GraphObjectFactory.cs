@@ -86,22 +86,22 @@ namespace library.social
 			
 			if (group != null) {
 				key = field + '_' + lang + '_' + group;
-				rawData.TryGetValue(key, out col);
+				col = rawData.GetValueOrDefault(key);
 				if (col == null) {
 					key = field + '_' + group;
 				}
 				
-				rawData.TryGetValue(key, out col);
+				col = rawData.GetValueOrDefault(key);
 			}
 			
 			if (col == null) {
 				key = field + '_' + lang;
-				rawData.TryGetValue(key, out col);
+				col = rawData.GetValueOrDefault(key);
 				if (col == null) {
 					key = field;
 				}
 				
-				rawData.TryGetValue(key, out col);
+				col = rawData.GetValueOrDefault(key);
 			}
 			
 			return col;
