@@ -35,6 +35,9 @@ namespace Tests {
 			Assert.InRange(GameHandler.getWallTime(), 1000 + millis, 2000 + millis);
 			GameHandler.setLoadTime(20, false);
 			Assert.InRange(GameHandler.getWallTime(false), 20 + seconds, 21 + seconds);
+			GameHandler.setLoadTime(1700000000, false);
+			millis = PDTime.getTime(PDTime.TIME_MILLIS);
+			Assert.InRange(GameHandler.getWallTime(), 1700000000000 + millis, 1700000000000 + PDTime.getTime(PDTime.TIME_MILLIS) + 1000);
 			long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			Assert.InRange(GameHandler.getNormalTime(), now, now + 1);
 

@@ -206,16 +206,12 @@ namespace library.game {
 			}
 		}
 
-		/// <summary>
-		/// loadTime times 1000 is in uint, so it wraps once loadTime exceeds about 4.29 million
-		/// seconds.
-		/// </summary>
-		public static uint getWallTime(bool asMillis = true) {
+		public static long getWallTime(bool asMillis = true) {
 			if (asMillis) {
-				return (uint)((loadTime*1000) + PDTime.getTime(PDTime.TIME_MILLIS));
+				return ((long)loadTime*1000) + PDTime.getTime(PDTime.TIME_MILLIS);
 			}
 
-			return (uint)(loadTime + PDTime.getTime(PDTime.TIME_SECONDS));
+			return loadTime + PDTime.getTime(PDTime.TIME_SECONDS);
 		}
 
 		public static uint getNormalTime() {
