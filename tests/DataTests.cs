@@ -53,7 +53,7 @@ namespace Tests {
 
 		private static string test(string name, string more) {
 			return "\"" + name + "\": {\"description\": \"a test\", \"control\": 0, \"segment\": 1, " + more +
-				"\"data\": {\"name\": [\"red\", \"blue\"], \"size\": [1, 2], \"big\": [false, true], \"prices\": [[1, 2], [3, 4]]}}";
+				"\"data\": {\"label\": \"plain\", \"name\": [\"red\", \"blue\"], \"size\": [1, 2], \"big\": [false, true], \"prices\": [[1, 2], [3, 4]]}}";
 		}
 
 		private static bool active(string testName) {
@@ -66,7 +66,8 @@ namespace Tests {
 			int created = 1600000000;
 			TestHandler.init(created, new JsonSerialiser().deserialise("{" + string.Join(", ",
 				test("nogroup", "\"groups\": [], "),
-				test("colour", "\"after\": \"2030-01-01\", \"groups\": [0, 1, 2, 3, 4, 5, 6, 7, 8, 9], \"platform\": \"mobile\", "),
+				test("colour", "\"after\": \"2000-01-01\", \"groups\": [0, 1, 2, 3, 4, 5, 6, 7, 8, 9], \"platform\": \"mobile\", "),
+				test("later", "\"after\": \"2030-01-01\", "),
 				test("inactive", "\"before\": \"2000-01-01 10:30\", "),
 				test("excluded", "\"exclude\": \"2030-01-01\", "),
 				test("auto", "\"after\": \"2000-01-01\", \"exclude\": \"auto\", "),
@@ -74,7 +75,9 @@ namespace Tests {
 
 			Assert.False(active("nogroup"));
 			Assert.True(active("colour"));
+			Assert.False(active("later"));
 			Assert.Equal("blue", TestHandler.getString("colour", "name"));
+			Assert.Equal("plain", TestHandler.getString("colour", "label"));
 			Assert.Equal(2, TestHandler.getInt("colour", "size"));
 			Assert.True(TestHandler.getBoolean("colour", "big"));
 			Assert.Equal(new object[] { 3L, 4L }, TestHandler.getArray("colour", "prices"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using UnityEngine;
@@ -49,6 +50,19 @@ namespace Tests {
 				Thread.Sleep(10);
 			}
 			Assert.True(condition());
+		}
+
+		/// <summary>
+		/// Runs the action on a system whose culture is the one named, e.g. de-DE with its decimal comma.
+		/// </summary>
+		public static void InCulture(string name, Action action) {
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo(name);
+			try {
+				action();
+			} finally {
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		public static Dictionary<string, object> Map(params object[] pairs) {

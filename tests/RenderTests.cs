@@ -34,6 +34,10 @@ namespace Tests {
 			Assert.Same(world.SpriteImage, renderer.sprite);
 			Assert.Equal(11, renderer.sortingOrder);
 			Assert.Equal(new[] { 24, 32 }, new[] { world.Width, world.Height });
+			world.SpriteImage = null;
+			world.URL = url;
+			RunUntil(() => world.SpriteImage != null);
+			Assert.Same(world.SpriteImage, renderer.sprite);
 
 			GameObject panel = new GameObject();
 			Image image = panel.AddComponent<Image>();
@@ -85,11 +89,14 @@ namespace Tests {
 			List<string> finished = new List<string>();
 			AnimationSequence walk = animation(50, -1, finished);
 			walk.play(AnimationSequence.PlayMode.SINGLE_SHOT);
+			new GameObject().transform.SetParent(walk.transform);
+			new GameObject().transform.SetParent(walk.transform);
 
-			Frames(1);
+			// anim data keeps dot decimals whatever the system's culture
+			InCulture("de-DE", () => Frames(1));
 			Assert.Equal("hero(0.0, 0.0, 0.0)(1.0, 1.0, 1.0) coin(4.0, 6.0, 0.0)(1.0, 1.0, 1.0)", shown(walk));
 			Frames(1);
-			Assert.Equal("hero(1.0, 0.0, 0.0)(2.0, 2.0, 1.0)", shown(walk));
+			Assert.Equal("hero(1.5, 0.0, 0.0)(2.0, 2.0, 1.0)", shown(walk));
 			Assert.Equal(new[] { "walker" }, finished);
 			Frames(2);
 			Assert.Equal("coin(5.0, 7.0, 0.0)(1.0, 1.0, 1.0)", shown(walk));

@@ -37,6 +37,7 @@ namespace Tests {
 				"wave", request("wave", "title", "Hi", "description", "Hello", "game_object_id", 1L, "quantity", 1L),
 				"partial", request("gift", "title", "Coins", "game_object_id", 1L, "quantity", 1L),
 				"untyped", Map("title", "Coins", "description", "Some", "subtype", "gift", "game_object_id", 1L, "quantity", 1L),
+				"split", request("gift", "title_A", "Split A", "title_B", "Split B", "description", "Half", "game_object_id", 5L, "quantity", 1L),
 				"unsegmented", Map("type", "request", "title", "Coins", "description", "Some", "subtype", "gift", "game_object_id", 2L, "quantity", 1L)));
 			return graph;
 		}
@@ -147,11 +148,13 @@ namespace Tests {
 			Assert.Equal(0.25f, ann.getUSDExchangeRate());
 			Assert.Equal(0.025f, ann.getCreditsExchangeRate());
 			foreach (object[] rate in new[] { new object[] { Map("currency", "EUR", "currency_exchange", 40L), "EUR", 0.25f },
-					new object[] { Map("currency", "EUR"), "EUR", 1f }, new object[] { Map(), "USD", 1f } }) {
+					new object[] { Map("currency", "EUR"), "EUR", 1f }, new object[] { Map(), "USD", 1f },
+					new object[] { Map("currency", "GBP", "usd_exchange", "0.5"), "GBP", 2f }, new object[] { Map("currency", "GBP", "usd_exchange", 0.5), "GBP", 2f } }) {
 				Friend payer = new Friend();
 				payer.load(Map("userData", rate[0]));
 				Assert.Equal(rate[1], payer.getCurrency());
-				Assert.Equal(rate[2], payer.getUSDExchangeRate());
+				// server data keeps dot decimals whatever the system's culture
+				InCulture("de-DE", () => Assert.Equal(rate[2], payer.getUSDExchangeRate()));
 				Assert.Equal((float)rate[2] * 0.1f, payer.getCreditsExchangeRate());
 			}
 			ann.changeTrackingValue("level", 2);
@@ -197,6 +200,15 @@ namespace Tests {
 			Assert.Equal("User Name Image", holder.transform.GetChild(0).gameObject.name);
 			RunUntil(() => stranger.getProfileSprite() != null);
 			Assert.Equal(24, stranger.getProfileSprite().texture.width);
+			GameObject panel = new GameObject();
+			UnityEngine.UI.Image image = panel.AddComponent<UnityEngine.UI.Image>();
+			Friend pictured = new Friend();
+			pictured.load(Map("url", "file://" + Resource("art/hero.png")));
+			Assert.Null(pictured.getProfilePictureUI(panel.transform));
+			Assert.Null(pictured.getProfilePictureUI(panel.transform));
+			RunUntil(() => pictured.getProfilePictureUI(panel.transform) != null);
+			Assert.Equal(1, panel.transform.childCount);
+			Assert.Same(pictured.getProfilePictureUI(panel.transform), image.sprite);
 			Application.internetReachability = NetworkReachability.NotReachable;
 			Assert.Null(new Friend().getProfilePicture(holder.transform));
 			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -218,6 +230,11 @@ namespace Tests {
 			Assert.Contains("object missing is null", Capture(() => Assert.Null(graph.getRequest("missing"))));
 			Assert.Contains("untyped type field is null", Capture(() => Assert.Null(graph.getRequest("untyped"))));
 			Assert.Equal(2, graph.getRequest("unsegmented").getObjectId());
+			HashSet<string> groups = new HashSet<string>();
+			for (int i = 0; i < 50; i++) {
+				groups.Add(graph.getRequest("split").getWindowTitle());
+			}
+			Assert.Equal(new HashSet<string> { "Split A", "Split B" }, groups);
 
 			loggedIn();
 			string output = Capture(() => {
@@ -248,6 +265,7 @@ namespace Tests {
 			RequestManager requests = RequestManager.getInstance();
 
 			Assert.True(requests.sendRequestItem("gift_coins", friends));
+			Assert.False(ann.hasGifted() || bob.hasGifted());
 			Frames(1);
 			Assert.True(requests.requestSent());
 			Assert.True(ann.hasGifted() && bob.hasGifted());
@@ -268,6 +286,7 @@ namespace Tests {
 			unknown.load(Map("name", "Dee", "id", "204"));
 			requests.sendUserRequest(requests.createRequest("Help", RequestItem.TYPE_REQUEST, 3, 1), new List<Friend> { unknown });
 			Frames(1);
+			Assert.False(requests.requestSent());
 			Assert.False(unknown.hasRequested());
 			requests.sendBasicRequest(new List<Friend> { bob });
 			Frames(1);

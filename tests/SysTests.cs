@@ -133,7 +133,7 @@ namespace Tests {
 			Assert.Null(assets.getCsv("data/missing", null));
 
 			List<Dictionary<string, object>> weights = assets.getCSVVector("weights", "weights.csv");
-			Assert.Equal("ask_lives", weights.Single()["object"]);
+			Assert.Equal(new object[] { "ask_lives", "split" }, weights.Select(row => row["object"]));
 			Assert.Equal("5", weights[0]["B"]);
 			Assert.Null(weights[0]["C"]);
 			Assert.Null(assets.getCSVVector("missing", "missing.csv"));

@@ -62,7 +62,7 @@ namespace library.data {
 					// An unparseable date becomes 0, so the test stays active for any account
 					// created at or after the epoch.
 					int unixAfter = getUnixTime(after);
-					if (unixAfter < accountCreated) {
+					if (accountCreated < unixAfter) {
 						active = false;
 					}
 				}
@@ -239,10 +239,11 @@ namespace library.data {
 		public static object getObject(string testName, string field) {
 			if (hasField(testName, field)) {
 				TestHandler.Test test = tests[testName];
-				List<System.Object> values = (List<System.Object>)test.data[field];
+				List<System.Object> values = test.data[field] as List<System.Object>;
 				
+				// a single value serves every segment
 				if (values == null) {
-					return null;
+					return test.data[field];
 				}
 				
 				// segment indexes the field's list directly, so a segment at or beyond its length

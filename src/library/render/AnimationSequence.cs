@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 using library.io;
 
@@ -195,14 +196,14 @@ namespace library.render {
 				FrameEntry e = new FrameEntry();
 				e.frame = int.Parse( line[0] );
 				e.name = instanceId[ int.Parse(line[1]) ];
-				e.a = float.Parse( line[2] );
-				e.b = float.Parse( line[3] );
-				e.c = float.Parse( line[4] );
-				e.d = float.Parse( line[5] );
-				e.tx = float.Parse( line[6] );
-				e.ty = float.Parse( line[7] );
+				e.a = float.Parse( line[2], CultureInfo.InvariantCulture );
+				e.b = float.Parse( line[3], CultureInfo.InvariantCulture );
+				e.c = float.Parse( line[4], CultureInfo.InvariantCulture );
+				e.d = float.Parse( line[5], CultureInfo.InvariantCulture );
+				e.tx = float.Parse( line[6], CultureInfo.InvariantCulture );
+				e.ty = float.Parse( line[7], CultureInfo.InvariantCulture );
 				e.z = int.Parse( line[11] );
-				e.alpha = float.Parse( line[12] );
+				e.alpha = float.Parse( line[12], CultureInfo.InvariantCulture );
 				framedata.Add( e );
 			}
 			
@@ -273,7 +274,7 @@ namespace library.render {
 			// Destroy last-frames gameobjects
 			int childrenCount = gameObject.transform.childCount;
 			for( int i=0; i<childrenCount; i++ ) {
-				Transform child = gameObject.transform.GetChild( i );
+				Transform child = gameObject.transform.GetChild( 0 );
 				DestroyImmediate( child.gameObject );
 			}
 			

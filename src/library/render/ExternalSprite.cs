@@ -77,7 +77,7 @@ namespace library.render
 
 		public void LoadImage()
 		{
-			if(!isUI)
+			if(!isUI && spRenderer == null)
 			{
 				spRenderer = gameObject.AddComponent<SpriteRenderer>();
 			}
@@ -103,11 +103,12 @@ namespace library.render
 				else
 				{
 					Sprite _sprite = new Sprite();
-					width = request.texture.width;
-					height = request.texture.height;
+					Texture2D texture = request.texture;
+					width = texture.width;
+					height = texture.height;
 					Rect rec = new Rect(0,0,width,height);
 					//create sprite out of url
-					_sprite = Sprite.Create(request.texture, rec, new Vector2(0.5f, 0.5f), 100);
+					_sprite = Sprite.Create(texture, rec, new Vector2(0.5f, 0.5f), 100);
 					sprite = _sprite;
 					if(isUI)
 					{

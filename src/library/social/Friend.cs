@@ -1,6 +1,7 @@
 namespace library.social
 {
 	using System.Collections.Generic;
+	using System.Globalization;
 	using UnityEngine;
 	using library.render;
 	using library.data;
@@ -180,9 +181,7 @@ namespace library.social
 			if (!SystemParameters.isOnline ()) {
 				return null;
 			}
-			// Builds again while the download has not produced a sprite yet, so repeat calls add
-			// another GameObject each time.
-			if ((exSprite == null) || ((exSprite != null) && (exSprite.SpriteImage == null))) {
+			if (exSprite == null) {
 				string imgURL = url;
 
 				if (width != 0 && height != 0)
@@ -204,7 +203,7 @@ namespace library.social
 				exSprite.URL = imgURL;
 				//Move the profile picutre so that it doesnt over lap with the button
 				profileImageObj.transform.localPosition = new Vector3 (0.1f, 0.2f, -0.1f);
-			} else {
+			} else if (exSprite.SpriteImage != null) {
 				UnityEngine.UI.Image imgContainer = parentTrans.gameObject.GetComponent<UnityEngine.UI.Image> ();
 				if (imgContainer != null) {
 					imgContainer.sprite = exSprite.SpriteImage;
@@ -289,7 +288,7 @@ namespace library.social
 				return null;
 			}
 			if (userData.ContainsKey (key)) {
-				return System.Convert.ToString (userData [key]);
+				return System.Convert.ToString (userData [key], CultureInfo.InvariantCulture);
 			}
 			return string.Empty;
 		}
@@ -316,10 +315,10 @@ namespace library.social
 					return 1;
 				}
 				xRate = getDataValue ("currency_exchange");
-				rate = 10 / float.Parse (xRate);
+				rate = 10 / float.Parse (xRate, CultureInfo.InvariantCulture);
 			} else {
 				xRate = getDataValue ("usd_exchange");
-				rate = 1 / float.Parse (xRate);
+				rate = 1 / float.Parse (xRate, CultureInfo.InvariantCulture);
 			}
 			return rate;
 		}

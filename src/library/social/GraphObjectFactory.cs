@@ -180,7 +180,7 @@ namespace library.social
 						targetWeights.Add(lastWeight);
 					}
 					
-					int roll = 0;
+					int roll = UnityEngine.Random.Range(0, lastWeight);
 					
 					for (int i=0; i<targetWeights.Count; i++) {
 						if (roll < targetWeights[i]) {

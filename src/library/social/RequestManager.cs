@@ -181,11 +181,7 @@ namespace library.social {
 					
 					markingFriends(recipients);
 				} else {
-					if (currentRecipients != null) {
-						requestSentComplete = true;
-					} else {
-						requestSentComplete = false;
-					}
+					requestSentComplete = false;
 
 					clearCurrentRequest();
 					Debug.Log("request response cancelled" + responseData);
@@ -353,8 +349,6 @@ namespace library.social {
 				if (valid.Count > 0) {
 					validUsers = valid.ToArray();
 				}
-				
-				markingFriends(validUsers);
 			}
 			
 			try

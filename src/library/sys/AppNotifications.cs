@@ -154,9 +154,9 @@ namespace library.sys
 			bf.Binder = new NotificationBinder ();
 			UniversalNotification[] qNotifArray;
 			if (File.Exists (savePath)) {
-				FileStream file = File.Open (savePath, FileMode.Open);
-				qNotifArray = (UniversalNotification[])bf.Deserialize (file);
-				file.Close ();
+				using (FileStream file = File.Open (savePath, FileMode.Open)) {
+					qNotifArray = (UniversalNotification[])bf.Deserialize (file);
+				}
 			} else {
 				// A missing file yields an empty array rather than null, so callers can loop
 				// without a null check.
