@@ -110,21 +110,21 @@ namespace library.social
 		private int getType(string typeName) {
 			switch(typeName) {
 			case "feedpost":
-				return 0;
+				return OBJECT_TYPE_FEEDPOST;
 			case "request":
-				return 1;
+				return OBJECT_TYPE_REQUEST;
 			case "notification":
-				return 2;
+				return OBJECT_TYPE_NOTIFICATION;
 			case "fbpayment:subscription":
-				return 4;
+				return OBJECT_TYPE_SUBSCRIPTION;
 			case "fbpayment:currency":
-				return 5;
+				return OBJECT_TYPE_CURRENCY;
 			case "game":
-				return 6;
+				return OBJECT_TYPE_FEEDGAME;
 			case "game.achievement":
-				return 7;
+				return OBJECT_TYPE_ACHIEVEMENT;
 			default:
-				return 3;
+				return OBJECT_TYPE_OPENGRAPH;
 			}
 		}
 		

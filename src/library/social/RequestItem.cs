@@ -246,15 +246,15 @@ namespace library.social {
 		
 		public string getTypeName() {
 			switch(type) {
-			case 0:
+			case TYPE_INVITE:
 				return "invite";
-			case 1:
+			case TYPE_GIFT:
 				return "gift";
-			case 2:
+			case TYPE_REQUEST:
 				return "request";
-			case 3:
+			case TYPE_RESPONSE:
 				return "response";
-			case 4:
+			case TYPE_APP:
 				return "app";
 			}
 			
