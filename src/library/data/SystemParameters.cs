@@ -53,15 +53,11 @@ namespace library.data {
 		}
 
 		public static string getInstallId() {
-			string identifier = SystemInfo.deviceUniqueIdentifier;
-
-			return identifier;
+			return SystemInfo.deviceUniqueIdentifier;
 		}
 
 		public static string getDeviceId() {
-			string identifier = SystemInfo.deviceUniqueIdentifier;
-
-			return identifier;
+			return SystemInfo.deviceUniqueIdentifier;
 		}
 
 		public static bool isDebug() {

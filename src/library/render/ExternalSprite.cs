@@ -102,14 +102,12 @@ namespace library.render
 				}
 				else
 				{
-					Sprite _sprite = new Sprite();
 					Texture2D texture = request.texture;
 					width = texture.width;
 					height = texture.height;
 					Rect rec = new Rect(0,0,width,height);
 					//create sprite out of url
-					_sprite = Sprite.Create(texture, rec, new Vector2(0.5f, 0.5f), 100);
-					sprite = _sprite;
+					sprite = Sprite.Create(texture, rec, new Vector2(0.5f, 0.5f), 100);
 					if(isUI)
 					{
 						Image.sprite = sprite;

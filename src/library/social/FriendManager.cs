@@ -87,7 +87,7 @@ namespace library.social
 				return null;
 			}
 			for (int i = 0; i < friends.Count; i++) {
-				Friend f = (Friend)friends [i];
+				Friend f = friends [i];
 				// Returns the first match; a friend with a null id never matches.
 				if (f.facebookId () == id) {
 

@@ -66,8 +66,7 @@ namespace library.sys
 		/// </summary>
 		public void init ()
 		{
-			int ss = PlayerPrefs.GetInt ("notifications-active", 1);
-			notificationActive = ss == 0 ? false : true;
+			notificationActive = PlayerPrefs.GetInt ("notifications-active", 1) != 0;
 			// Cancels every ID listed in the save file; the queue and the file themselves are left
 			// as they are.
 			clearAllNotifications (); // clear waiting notifications

@@ -215,8 +215,7 @@ namespace library.sys {
 				string name = prefab.name;
 				if (prefab != null) {
 					if (!prefabs.ContainsKey (name)) {
-						if (!prefabs.ContainsKey (name))
-							prefabs.Add (name, prefab);
+						prefabs.Add (name, prefab);
 					} else {
 						prefabs [name] = prefab;
 					}
@@ -230,8 +229,7 @@ namespace library.sys {
 				string name = prefab.name;
 				if (prefab != null) {
 					if (!prefabs.ContainsKey (name)) {
-						if (!prefabs.ContainsKey (name))
-							prefabs.Add (name, prefab);
+						prefabs.Add (name, prefab);
 					} else {
 						prefabs [name] = prefab;
 					}
@@ -450,8 +448,7 @@ namespace library.sys {
 			// load the actual Object from the AssetBundle.
 			if(subobject==-1)
 			{
-				Object assetObject = assetBundle.LoadAsset(name, type);
-				return assetObject;
+				return assetBundle.LoadAsset(name, type);
 			}
 
 			Object[] assetObjects = assetBundle.LoadAssetWithSubAssets(name, type);
@@ -483,9 +480,7 @@ namespace library.sys {
 		public TextAsset getText(String name, String bundle = null){
 			// The direct cast throws when an external object registered under this name is not a
 			// TextAsset.
-			TextAsset assetObject = (TextAsset)loadObject(name, bundle, typeof(TextAsset), -1);
-			
-			return assetObject;
+			return (TextAsset)loadObject(name, bundle, typeof(TextAsset), -1);
 		}
 
 		public string getString(String name, String bundle = null)
@@ -524,44 +519,38 @@ namespace library.sys {
 
 		public GameObject getGameObject(String name, String bundle = null, int subobject = -1)
 		{
-			GameObject assetObject = loadObject(name, bundle, typeof(GameObject), subobject) as GameObject;
-			return assetObject;
+			return loadObject(name, bundle, typeof(GameObject), subobject) as GameObject;
 		}
 
 		public Texture2D getTexture2D(String name, String bundle=null, int subobject=-1)
 		{
-			Texture2D assetObject = loadObject(name, bundle, typeof(Texture2D), subobject) as Texture2D;
-			return assetObject;
+			return loadObject(name, bundle, typeof(Texture2D), subobject) as Texture2D;
 		}
 	
 		public Sprite[] getSpriteSheet(string bundle, string sheet){
 			if (spriteSheets.ContainsKey (sheet)) {
-				Sprite[] spriteArray = spriteSheets [sheet];
-				return spriteArray;
+				return spriteSheets [sheet];
 			}
 			return null;
 		}
 
 		public AudioClip getAudioClip(string name){
 			if (audioClips.ContainsKey (name)) {
-				AudioClip clip = audioClips [name];
-				return clip;
+				return audioClips [name];
 			}
 			return null;
 		}
 
 		public GameObject getPrefab(string name){
 			if (prefabs.ContainsKey (name)) {
-				GameObject go = prefabs [name];
-				return go;
+				return prefabs [name];
 			}
 			return null;
 		}
 
 		public Object getSpineData(string name){
 			if (spineSkelData.ContainsKey (name)) {
-				Object go = spineSkelData [name];
-				return go;
+				return spineSkelData [name];
 			} else {
 				return null;
 			}
@@ -569,8 +558,7 @@ namespace library.sys {
 
 		public GameObject getParticle(string name){
 			if (particles.ContainsKey (name)) {
-				GameObject p = particles [name];
-				return p;
+				return particles [name];
 			}
 			return null;
 		}
