@@ -67,10 +67,10 @@ namespace library.data {
 			deviceId = BitConverter.ToString(hashBytes).Replace("-", string.Empty).ToLower();
 
 			// Set temp session
-			byte[] bytes1 = System.Text.Encoding.ASCII.GetBytes(deviceId + UnityEngine.Random.Range(1, 10));
-			SHA1 sha11 = SHA1.Create();
-			byte[] hashBytes1 = sha11.ComputeHash(bytes1);
-			deviceIdRand = BitConverter.ToString(hashBytes1).Replace("-", string.Empty).ToLower();
+			byte[] sessionBytes = System.Text.Encoding.ASCII.GetBytes(deviceId + UnityEngine.Random.Range(1, 10));
+			SHA1 sessionSha1 = SHA1.Create();
+			byte[] sessionHashBytes = sessionSha1.ComputeHash(sessionBytes);
+			deviceIdRand = BitConverter.ToString(sessionHashBytes).Replace("-", string.Empty).ToLower();
 
 
 			if (SystemParameters.isDebug()) {

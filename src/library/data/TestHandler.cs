@@ -125,19 +125,19 @@ namespace library.data {
 				test.active = active;
 				
 				if (obj.ContainsKey("data")) {
-					Dictionary<string, System.Object> data1 = (Dictionary<string, System.Object>)obj["data"];
+					Dictionary<string, System.Object> testData = (Dictionary<string, System.Object>)obj["data"];
 					
 					// segments is the length of the longest list in data, e.g. lists of 2 and 3
 					// values give 3.
 					int segments = 0;
-					foreach(KeyValuePair<string, System.Object> pair in data1) {
+					foreach(KeyValuePair<string, System.Object> pair in testData) {
 						if (pair.Value != null && pair.Value is List<System.Object>) {
 							if (segments < ((List<System.Object>)pair.Value).Count) {
 								segments = ((List<System.Object>)pair.Value).Count;
 							}
 						}
 					}
-					test.data = data1;
+					test.data = testData;
 					test.segments = segments;
 				}
 				

@@ -113,7 +113,7 @@ namespace library.social
 			return instance;
 		}
 	
-		public void LogIn (string fbID = "", string assToken = "")
+		public void LogIn (string fbID = "", string accessToken = "")
 		{
 			Debug.Log ("###### Try and LogIn..... ######");
 			if (!FB.IsLoggedIn) {

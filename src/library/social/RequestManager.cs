@@ -149,7 +149,7 @@ namespace library.social {
 				}
 				// a copy, so deleting the very list held in giftList still reaches every item
 				items = new List<RequestItem>(items);
-				Dictionary<string, object> ints = new Dictionary<string, object>();
+				Dictionary<string, object> typeCounts = new Dictionary<string, object>();
 				for (int i = 0; i < items.Count; i++) { 
 					RequestItem item = items[i];
 					
@@ -157,10 +157,10 @@ namespace library.social {
 						if (giftList != null && giftList.IndexOf(item) != -1) {
 							giftList.Remove(item);
 						}
-						if (!ints.ContainsKey(item.getTypeName())) {
-							ints[item.getTypeName()] = 1;
+						if (!typeCounts.ContainsKey(item.getTypeName())) {
+							typeCounts[item.getTypeName()] = 1;
 						} else {
-							ints[item.getTypeName()] = Int32.Parse(Convert.ToString(ints[item.getTypeName()])) + 1;
+							typeCounts[item.getTypeName()] = Int32.Parse(Convert.ToString(typeCounts[item.getTypeName()])) + 1;
 						}
 						Debug.Log("********************** Delete: " + item.getId()+"**************************************");
                         FacebookConnect.getInstance().deleteFacebookRequest(item.getId());
